@@ -92,10 +92,10 @@ public class GSGUI : MonoBehaviour
     /// Formats the elapsed play time as mm:ss.fff and prefixes whole hours only when at least one
     /// hour has passed. For example, 3725.5 s gives "1:02:05.500" and 65.25 s gives "01:05.250".
     /// </summary>
-    private string getTimeString()
+    public static string getTimeString(float timeElapsed)
     {
         string str = string.Empty;
-        TimeSpan span = TimeSpan.FromSeconds((double)this.m_timeElapsed);
+        TimeSpan span = TimeSpan.FromSeconds((double)timeElapsed);
         str = string.Format("{0:00}:{1:00}.{2:000}", span.Minutes, span.Seconds, span.Milliseconds);
         if (span.TotalHours >= 1.0)
         {
