@@ -70,15 +70,17 @@ public class GSGUI : MonoBehaviour
 
     /// <summary>
     /// Fades the panel down to 0 alpha and only then deactivates the object, so it stays visible
-    /// during the fade. Progress uses Time.deltaTime, which follows Time.timeScale.
+    /// during the fade. Like fadeIn, it uses real time, so it goes on while the game is paused.
     /// </summary>
     protected IEnumerator fadeOut(GameObject obj, UIPanel panel, float time)
     {
         panel.alpha = 1f;
+        float lastTime = 0f;
         while (panel.alpha > 0f)
         {
+            lastTime = Time.realtimeSinceStartup;
             yield return 0;
-            panel.alpha = Mathf.Max(0f, panel.alpha - (Time.deltaTime / time));
+            panel.alpha = Mathf.Max(0f, panel.alpha - ((Time.realtimeSinceStartup - lastTime) / time));
         }
         // The object may have been destroyed during the fade, so it is checked before SetActive.
         if (obj)
@@ -218,15 +220,15 @@ public class GSGUI : MonoBehaviour
 
     /// <summary>
     /// The blackout fades in and out over 0.25 s. Glow is switched off on both the player and the
-    /// camera while the screen is dark, and back on when it clears. The fadeToRed parameter is not
-    /// used here.
+    /// camera while the screen is dark, and back on when it clears. The fog fades to red with
+    /// fadeToRed, else to black.
     /// </summary>
     public void showBlackout(bool show, bool fadeToRed = false)
     {
         if (show)
         {
             this.activatePanel(this.m_blackoutPanel, this.m_blackoutPanelComp, 0.25f);
-            FogSettings.TweenBlackoutIn(Color.black, 0.25f);
+            FogSettings.TweenBlackoutIn(fadeToRed ? Color.red : Color.black, 0.25f);
             this.m_player.EnableGlow(false);
             Glow11Camera.GlowEnabled = false;
         }
@@ -282,12 +284,14 @@ public class GSGUI : MonoBehaviour
     }
 
     /// <summary>
-    /// The duration parameter is not applied here. The text stays until hideMessage or another
-    /// showMessage replaces it.
+    /// The text is hidden after `duration` seconds. A newer message restarts that wait, so an
+    /// older message's time never clears it.
     /// </summary>
     public void showMessage(string text, float duration = 5f)
     {
         this.m_messageBox.text = text;
+        base.CancelInvoke("hideMessage");
+        base.Invoke("hideMessage", duration);
     }
 
     /// <summary>

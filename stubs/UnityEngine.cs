@@ -47,6 +47,19 @@ namespace UnityEngine
         {
             Engine.s_coroutines.RemoveAll(coroutine => coroutine.Item1 == this);
         }
+
+        /// <summary>
+        /// Calls the method by name once `time` seconds of scaled game time have passed.
+        /// </summary>
+        public void Invoke(string methodName, float time)
+        {
+            Engine.s_invokes.Add((this, methodName, Engine.s_time + time));
+        }
+
+        public void CancelInvoke(string methodName)
+        {
+            Engine.s_invokes.RemoveAll(invoke => invoke.Item1 == this && invoke.Item2 == methodName);
+        }
     }
 
     public class GameObject : Object
@@ -315,14 +328,17 @@ namespace UnityEngine
     {
         public static readonly List<GameObject> s_objects = new List<GameObject>();
         internal static readonly List<(MonoBehaviour, IEnumerator)> s_coroutines = new List<(MonoBehaviour, IEnumerator)>();
+        internal static readonly List<(MonoBehaviour, string, float)> s_invokes = new List<(MonoBehaviour, string, float)>();
+        internal static float s_time;
 
         /// <summary>
         /// One frame of `seconds` real time: Start once on each behaviour of an active object, then
-        /// Update on those, then the coroutines resume.
+        /// Update on those, then the invokes that are due, then the coroutines resume.
         /// </summary>
         public static void Step(float seconds)
         {
             Time.deltaTime = seconds * Time.timeScale;
+            Engine.s_time += Time.deltaTime;
             Time.realtimeSinceStartup += seconds;
             MonoBehaviour[] behaviours = Engine.s_objects.Where(obj => obj.activeInHierarchy).SelectMany(obj => obj.behaviours).ToArray();
             foreach (MonoBehaviour behaviour in behaviours.Where(behaviour => !behaviour.m_started))
@@ -333,6 +349,13 @@ namespace UnityEngine
             foreach (MonoBehaviour behaviour in behaviours)
             {
                 Engine.call(behaviour, "Update");
+            }
+            foreach ((MonoBehaviour, string, float) invoke in Engine.s_invokes.ToArray())
+            {
+                if (invoke.Item3 <= Engine.s_time && Engine.s_invokes.Remove(invoke))
+                {
+                    Engine.call(invoke.Item1, invoke.Item2);
+                }
             }
             foreach ((MonoBehaviour, IEnumerator) coroutine in Engine.s_coroutines.ToArray())
             {
@@ -347,6 +370,8 @@ namespace UnityEngine
         {
             Engine.s_objects.Clear();
             Engine.s_coroutines.Clear();
+            Engine.s_invokes.Clear();
+            Engine.s_time = 0f;
             PlayerPrefs.s_ints.Clear();
             Time.deltaTime = 0f;
             Time.realtimeSinceStartup = 0f;

@@ -251,4 +251,34 @@ public class GSGUITests
         Assert.Contains("ExternalEval: window.open('http", said);
         Assert.Contains(site, said);
     }
+
+    [Fact]
+    public void PanelsFadeOutWhileThePauseGoesOn()
+    {
+        Program.Execute(this.m_gui, "toggleMenu");
+        Program.Execute(this.m_gui, "exitApp");
+        Program.Wait(2f);
+        Assert.False(this.m_gui.m_mainPanel.activeSelf);
+        Assert.True(this.m_gui.m_confirmationPanel.activeSelf);
+    }
+
+    [Fact]
+    public void BlackoutFadesToRedWhenAsked()
+    {
+        Program.Execute(this.m_gui, "showBlackout true true");
+        Program.Wait(1f);
+        Assert.Equal(Color.red, RenderSettings.fogColor);
+    }
+
+    [Fact]
+    public void MessageHidesAfterItsDurationAndANewerOneRestartsTheWait()
+    {
+        Program.Execute(this.m_gui, "showMessage Hello 2");
+        Program.Wait(1.5f);
+        Program.Execute(this.m_gui, "showMessage Again 2");
+        Program.Wait(1f);
+        Assert.Equal("Again", label(this.m_gui.m_hudPanel, "MessageBox"));
+        Program.Wait(1.5f);
+        Assert.Equal(string.Empty, label(this.m_gui.m_hudPanel, "MessageBox"));
+    }
 }
