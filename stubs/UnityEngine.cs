@@ -21,11 +21,6 @@ namespace UnityEngine
     public class Component : Object
     {
         public GameObject gameObject;
-
-        public Transform transform
-        {
-            get { return this.gameObject.transform; }
-        }
     }
 
     public class MonoBehaviour : Component
