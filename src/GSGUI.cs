@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 public class GSGUI : MonoBehaviour
@@ -21,7 +22,8 @@ public class GSGUI : MonoBehaviour
 
     /// <summary>
     /// Only starts a fade when the object is inactive in the hierarchy. A panel that is already
-    /// showing keeps its current alpha and is not faded again.
+    /// showing is not faded again, and a fade-out still running on it, such as the one disableAll
+    /// has just started, stops with the panel at full alpha.
     /// </summary>
     protected void activatePanel(GameObject obj, UIPanel panel, float time)
     {
@@ -30,6 +32,7 @@ public class GSGUI : MonoBehaviour
             obj.SetActive(true);
             base.StartCoroutine(this.fadeIn(panel, time));
         }
+        this.m_fadingOut.Remove(panel);
     }
 
     /// <summary>
@@ -74,16 +77,18 @@ public class GSGUI : MonoBehaviour
     /// </summary>
     protected IEnumerator fadeOut(GameObject obj, UIPanel panel, float time)
     {
+        this.m_fadingOut.Add(panel);
         panel.alpha = 1f;
         float lastTime = 0f;
-        while (panel.alpha > 0f)
+        while (panel.alpha > 0f && this.m_fadingOut.Contains(panel))
         {
             lastTime = Time.realtimeSinceStartup;
             yield return 0;
-            panel.alpha = Mathf.Max(0f, panel.alpha - ((Time.realtimeSinceStartup - lastTime) / time));
+            // Once activatePanel has taken the panel out of m_fadingOut, the fade stops at full alpha.
+            panel.alpha = this.m_fadingOut.Contains(panel) ? Mathf.Max(0f, panel.alpha - ((Time.realtimeSinceStartup - lastTime) / time)) : 1f;
         }
         // The object may have been destroyed during the fade, so it is checked before SetActive.
-        if (obj)
+        if (this.m_fadingOut.Remove(panel) && obj)
         {
             obj.SetActive(false);
         }
@@ -542,4 +547,5 @@ public class GSGUI : MonoBehaviour
     private float m_timeElapsed;
     private GameObject m_playerObject;
     private GSPlayer m_player;
+    private HashSet<UIPanel> m_fadingOut = new HashSet<UIPanel>();
 }

@@ -106,6 +106,11 @@ public class GSGUITests
         Assert.Equal("Game over", label(this.m_gui.m_gameOverPanel, "ScorePage/TitleLabel"));
         Assert.False(this.m_gui.m_blackoutPanel.activeSelf);
         Assert.NotNull(GameObject.Find("BloodSplatter"));
+        this.m_gui.toggleMenu();
+        this.m_gui.toggleMenu();
+        Program.Wait(1f);
+        Assert.True(this.m_gui.m_gameOverPanel.activeSelf);
+        Assert.Equal(1f, this.m_gui.m_gameOverPanel.GetComponent<UIPanel>().alpha);
     }
 
     [Fact]
