@@ -35,7 +35,6 @@ public class FogSettings : MonoBehaviour
             RenderSettings.fogColor = Color.Lerp(from, to, progress);
             yield return 0;
         }
-        yield break;
     }
 
     private void Start()

@@ -7,10 +7,6 @@ public class GSGUI : MonoBehaviour
 {
     public delegate void ConfirmationDelegate(bool confirmed);
 
-    public GSGUI()
-    {
-    }
-
     private void disableAll()
     {
         this.deactivatePanel(this.m_mainPanel, this.m_mainPanelComp, 0.5f);
@@ -49,7 +45,7 @@ public class GSGUI : MonoBehaviour
 
     public void exitApp()
     {
-        this.showConfirmation("Are you sure you want to quit?", new GSGUI.ConfirmationDelegate(this.onConfirmExitApp));
+        this.showConfirmation("Are you sure you want to quit?", this.onConfirmExitApp);
     }
 
     /// <summary>
@@ -60,15 +56,13 @@ public class GSGUI : MonoBehaviour
     protected IEnumerator fadeIn(UIPanel panel, float time)
     {
         panel.alpha = 0f;
-        float lastTime = 0f;
         while (panel.alpha < 1f)
         {
-            lastTime = Time.realtimeSinceStartup;
+            float lastTime = Time.realtimeSinceStartup;
             yield return 0;
             // Min clamps the last step, so the loop ends exactly at 1 instead of overshooting.
             panel.alpha = Mathf.Min(1f, panel.alpha + ((Time.realtimeSinceStartup - lastTime) / time));
         }
-        yield break;
     }
 
     /// <summary>
@@ -79,10 +73,9 @@ public class GSGUI : MonoBehaviour
     {
         this.m_fadingOut.Add(panel);
         panel.alpha = 1f;
-        float lastTime = 0f;
         while (panel.alpha > 0f && this.m_fadingOut.Contains(panel))
         {
-            lastTime = Time.realtimeSinceStartup;
+            float lastTime = Time.realtimeSinceStartup;
             yield return 0;
             // Once activatePanel has taken the panel out of m_fadingOut, the fade stops at full alpha.
             panel.alpha = this.m_fadingOut.Contains(panel) ? Mathf.Max(0f, panel.alpha - ((Time.realtimeSinceStartup - lastTime) / time)) : 1f;
@@ -92,7 +85,6 @@ public class GSGUI : MonoBehaviour
         {
             obj.SetActive(false);
         }
-        yield break;
     }
 
     /// <summary>
@@ -101,12 +93,11 @@ public class GSGUI : MonoBehaviour
     /// </summary>
     public static string getTimeString(float timeElapsed)
     {
-        string str = string.Empty;
-        TimeSpan span = TimeSpan.FromSeconds((double)timeElapsed);
-        str = string.Format("{0:00}:{1:00}.{2:000}", span.Minutes, span.Seconds, span.Milliseconds);
+        TimeSpan span = TimeSpan.FromSeconds(timeElapsed);
+        string str = string.Format("{0:00}:{1:00}.{2:000}", span.Minutes, span.Seconds, span.Milliseconds);
         if (span.TotalHours >= 1.0)
         {
-            str = string.Empty + Math.Floor(span.TotalHours) + ":" + str;
+            str = Math.Floor(span.TotalHours) + ":" + str;
         }
         return str;
     }
@@ -118,19 +109,19 @@ public class GSGUI : MonoBehaviour
 
     public void OpenKickstarter()
     {
-        UnityEngine.Application.ExternalEval("window.open('https://crowdfunding.example/projects/studio/game')");
+        Application.ExternalEval("window.open('https://crowdfunding.example/projects/studio/game')");
     }
 
     public void OpenSteamGreenlight()
     {
-        UnityEngine.Application.ExternalEval("window.open('http://community.example/sharedfiles/filedetails/?id=100000000')");
+        Application.ExternalEval("window.open('http://community.example/sharedfiles/filedetails/?id=100000000')");
     }
 
     private void onConfirmExitApp(bool confirmed)
     {
         if (confirmed)
         {
-            UnityEngine.Application.Quit();
+            Application.Quit();
         }
     }
 
@@ -195,11 +186,11 @@ public class GSGUI : MonoBehaviour
             this.m_confirmationPanelComp.clipping = UIDrawCall.Clipping.None;
             this.m_loadingPanelComp.clipping = UIDrawCall.Clipping.None;
             this.m_mousePanelComp.clipping = UIDrawCall.Clipping.None;
-            this.m_gameOverPanelComp.baseClipRegion = new Vector4(0f, 0f, (float)Screen.width, (float)Screen.height);
+            this.m_gameOverPanelComp.baseClipRegion = new Vector4(0f, 0f, Screen.width, Screen.height);
         }
         else
         {
-            Vector4 vector = new Vector4(0f, 0f, (float)width, (float)height);
+            Vector4 vector = new Vector4(0f, 0f, width, height);
             this.m_hudPanelComp.clipping = UIDrawCall.Clipping.ConstrainButDontClip;
             this.m_mainPanelComp.clipping = UIDrawCall.Clipping.ConstrainButDontClip;
             this.m_blackoutPanelComp.clipping = UIDrawCall.Clipping.ConstrainButDontClip;
@@ -250,7 +241,7 @@ public class GSGUI : MonoBehaviour
     /// Sets both the menu and confirm flags, so the game pauses while the question shows. A later
     /// call replaces any pending callback without invoking it.
     /// </summary>
-    public void showConfirmation(string text, GSGUI.ConfirmationDelegate callback)
+    public void showConfirmation(string text, ConfirmationDelegate callback)
     {
         this.m_showingConfirm = true;
         this.m_showingMenu = true;
@@ -485,7 +476,7 @@ public class GSGUI : MonoBehaviour
         {
             // Fallback for calls that come before Start has cached the label. It goes through
             // GameObject.Find, so the button must be active at that moment.
-            this.m_oculusLabel = GameObject.Find("OculusButton/OculusLabel").gameObject.GetComponent<UILabel>();
+            this.m_oculusLabel = GameObject.Find("OculusButton/OculusLabel").GetComponent<UILabel>();
         }
         switch (num)
         {
@@ -521,7 +512,7 @@ public class GSGUI : MonoBehaviour
     public GameObject m_confirmationPanel;
     public GameObject m_loadingPanel;
     public GameObject m_mousePanel;
-    private UnityEngine.GameObject m_cursor;
+    private GameObject m_cursor;
     private UIPanel m_hudPanelComp;
     private UIPanel m_mainPanelComp;
     private UIPanel m_blackoutPanelComp;
@@ -530,20 +521,20 @@ public class GSGUI : MonoBehaviour
     private UIPanel m_confirmationPanelComp;
     private UIPanel m_loadingPanelComp;
     private UIPanel m_mousePanelComp;
-    private UnityEngine.GameObject m_life1;
-    private UnityEngine.GameObject m_life2;
-    private UnityEngine.GameObject m_life3;
+    private GameObject m_life1;
+    private GameObject m_life2;
+    private GameObject m_life3;
     private UILabel m_objectiveCountLabel;
     private UILabel m_messageBox;
-    private UnityEngine.GameObject m_blackoutBackground;
+    private GameObject m_blackoutBackground;
     private UILabel m_confirmLabel;
-    private UnityEngine.GameObject m_bloodSplatter;
+    private GameObject m_bloodSplatter;
     private UILabel m_oculusLabel;
     private bool m_showingMenu;
     private bool m_showingGameOver;
     private bool m_showingConfirm;
     private bool m_loading;
-    private GSGUI.ConfirmationDelegate m_callback;
+    private ConfirmationDelegate m_callback;
     private float m_timeElapsed;
     private GameObject m_playerObject;
     private GSPlayer m_player;

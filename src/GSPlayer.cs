@@ -29,7 +29,7 @@ public class GSPlayer : MonoBehaviour
 
     public void restartLevel()
     {
-        UnityEngine.Application.LoadLevel(UnityEngine.Application.loadedLevel);
+        Application.LoadLevel(Application.loadedLevel);
     }
 
     public GameObject m_glowObject;

@@ -71,11 +71,6 @@ namespace UnityEngine
             Engine.s_objects.Add(this);
         }
 
-        public GameObject gameObject
-        {
-            get { return this; }
-        }
-
         public bool activeSelf
         {
             get { return this.m_active; }
