@@ -341,8 +341,8 @@ public class GSGUI : MonoBehaviour
         // The objective counter starts at the number of objects tagged "Objective" present at
         // startup.
         this.setObjectiveCount(GameObject.FindGameObjectsWithTag("Objective").Length);
-        Transform transform = this.m_confirmationPanel.transform.Find("ConfirmSection");
-        this.m_confirmLabel = transform.Find("ConfirmLabel").gameObject.GetComponent<UILabel>();
+        Transform confirmSection = this.m_confirmationPanel.transform.Find("ConfirmSection");
+        this.m_confirmLabel = confirmSection.Find("ConfirmLabel").gameObject.GetComponent<UILabel>();
         this.m_messageBox = GameObject.Find("MessageBox").GetComponent<UILabel>();
         this.hideMessage();
         this.m_oculusLabel = this.m_optionsPanel.transform.Find("OculusButton/OculusLabel").gameObject.GetComponent<UILabel>();
@@ -364,12 +364,12 @@ public class GSGUI : MonoBehaviour
         this.m_mousePanel.SetActive(true);
         this.m_cursor = GameObject.Find("Cursor");
         this.m_cursor.SetActive(false);
-        Transform transform3 = this.m_gameOverPanel.transform.FindChild("ScorePage/ButtonContainer");
-        transform3.FindChild("BallroomButton").gameObject.SetActive(false);
-        transform3.FindChild("ExitButton").gameObject.SetActive(false);
-        transform3 = this.m_mainPanel.transform.FindChild("Widget");
-        transform3.FindChild("ExitButton").gameObject.SetActive(false);
-        transform3.FindChild("ExtrasButton").gameObject.SetActive(false);
+        Transform buttonParent = this.m_gameOverPanel.transform.FindChild("ScorePage/ButtonContainer");
+        buttonParent.FindChild("BallroomButton").gameObject.SetActive(false);
+        buttonParent.FindChild("ExitButton").gameObject.SetActive(false);
+        buttonParent = this.m_mainPanel.transform.FindChild("Widget");
+        buttonParent.FindChild("ExitButton").gameObject.SetActive(false);
+        buttonParent.FindChild("ExtrasButton").gameObject.SetActive(false);
         this.m_optionsPanel.transform.FindChild("OculusButton").gameObject.SetActive(false);
     }
 
@@ -399,8 +399,8 @@ public class GSGUI : MonoBehaviour
     /// </summary>
     public void toggleOculus()
     {
-        int num = PlayerPrefs.GetInt("UseOculus", 2);
-        switch (num)
+        int useOculus = PlayerPrefs.GetInt("UseOculus", 2);
+        switch (useOculus)
         {
             case 2:
                 PlayerPrefs.SetInt("UseOculus", 0);
@@ -420,8 +420,7 @@ public class GSGUI : MonoBehaviour
 
     private void updateGameOverText(bool isWin)
     {
-        ScoreController component = this.m_gameOverPanel.GetComponent<ScoreController>();
-        component.updateGameOverText(this.m_player, isWin, this.m_timeElapsed);
+        this.m_gameOverPanel.GetComponent<ScoreController>().updateGameOverText(this.m_player, isWin, this.m_timeElapsed);
     }
 
     /// <summary>
@@ -471,14 +470,14 @@ public class GSGUI : MonoBehaviour
     /// </summary>
     protected void updateOculusButton()
     {
-        int num = PlayerPrefs.GetInt("UseOculus", 2);
+        int useOculus = PlayerPrefs.GetInt("UseOculus", 2);
         if (this.m_oculusLabel == null)
         {
             // Fallback for calls that come before Start has cached the label. It goes through
             // GameObject.Find, so the button must be active at that moment.
             this.m_oculusLabel = GameObject.Find("OculusButton/OculusLabel").GetComponent<UILabel>();
         }
-        switch (num)
+        switch (useOculus)
         {
             case 2:
                 this.m_oculusLabel.text = "VR: Auto";

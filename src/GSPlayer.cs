@@ -21,8 +21,8 @@ public class GSPlayer : MonoBehaviour
     /// </summary>
     public void checkForOculus()
     {
-        int num = PlayerPrefs.GetInt("UseOculus", 2);
-        bool useVr = num == 0 || (num == 2 && VRDevice.isPresent);
+        int useOculus = PlayerPrefs.GetInt("UseOculus", 2);
+        bool useVr = useOculus == 0 || (useOculus == 2 && VRDevice.isPresent);
         this.m_vrCameraRig.SetActive(useVr);
         this.m_normalCamera.SetActive(!useVr);
     }
